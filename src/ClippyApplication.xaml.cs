@@ -10,6 +10,7 @@ namespace Clippy
     {
         void Application_Startup(object sender, StartupEventArgs e)
         {
+            AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
             var process = Process.GetCurrentProcess();
             // Any process with the same name counts, including this one, so more than one means
             // another instance is already running.
