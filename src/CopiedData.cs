@@ -278,7 +278,7 @@ namespace Clippy
 					s_aObjects.RemoveAt(i);
 				}
 				object oTarget = oObjectReference.Reference.Target;
-				if (oTarget == null) break;
+				if (oTarget == null) continue;
 				// The stored hash is only a quick filter; ObjectEquals decides.
 				if (oObjectReference.HashCode == nHashCode)
 				{

@@ -80,9 +80,8 @@ namespace Clippy
             // Created in Loaded rather than the constructor, so the tray icon exists only once the
             // window has loaded; OnClosed disposes it.
             moNotifyIcon = new NotifyIcon();                  // RELEASED AT PROGRAM END OR WINDOW CLOSE!
-            // Loaded by relative path, so the file must sit in the process working directory or
-            // this throws and no tray icon appears.
-            moNotifyIcon.Icon = new System.Drawing.Icon("icon16.ico");
+            // Loaded from the program's own folder, whatever the working directory.
+            moNotifyIcon.Icon = new System.Drawing.Icon(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "icon16.ico"));
             moNotifyIcon.Visible = true;
             // A single click on the tray icon opens options, the same as the Options menu item.
             moNotifyIcon.Click += new EventHandler(NotifyIcon_Click);     // If user clicks, treat the same as clicking menu-> options!
