@@ -56,12 +56,10 @@ namespace Clippy
         /// <param name="psText">The text to write to the clipboard.</param>
         public static void SetClipboardText(string psText)
         {
-            // Null is rejected here, so the fallback on the next line never applies.
             if (psText == null)
                 throw new System.Exception("Why would we want to place null text into the clipboard?");
 
-            string sText = psText ?? string.Empty;
-            Retry(() => System.Windows.Clipboard.SetText(sText));
+            Retry(() => System.Windows.Clipboard.SetText(psText));
         }
 
 
