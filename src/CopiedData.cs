@@ -56,8 +56,7 @@ namespace Clippy
 			System.Diagnostics.Debug.WriteLine("");
 			System.Diagnostics.Debug.WriteLine("##CopiedData.From");
 			string[] formats = poDataObject.GetFormats(false);
-			bool bSymbolicLink = false;
-			bSymbolicLink = formats.Contains("SymbolicLink");
+			bool bSymbolicLink = formats.Contains("SymbolicLink");
 			foreach (string format in formats)
 			{
 				System.Diagnostics.Debug.WriteLine(format);
@@ -241,8 +240,7 @@ namespace Clippy
 			oInteropBitmap.CopyPixels(aBytes, nPixelStride, 0);
 			for (int i = 0; i < aBytes.Length; i++)
 			{
-				byte nValue = aBytes[i];
-				nHashCode += nValue;
+				nHashCode += aBytes[i];
 			}
 
 			return nHashCode;
