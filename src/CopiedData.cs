@@ -231,13 +231,13 @@ namespace Clippy
 			int nBitsPerPixel = oInteropBitmap.Format.BitsPerPixel; //e.g. 32
 
 			int nWidth = oInteropBitmap.PixelWidth;
-			int nImageSize = nWidth * oInteropBitmap.PixelHeight * nBitsPerPixel;
-			int nStride = nImageSize / 8;
-			int nPixelStride = (nWidth * nBitsPerPixel + 7) / 8;
-			byte[] aBytes = new byte[nStride];
+			int nImageBits = nWidth * oInteropBitmap.PixelHeight * nBitsPerPixel;
+			int nImageBytes = nImageBits / 8;
+			int nStride = (nWidth * nBitsPerPixel + 7) / 8;
+			byte[] aBytes = new byte[nImageBytes];
 			// Example: 100x50 pixels at 32 bpp gives 160000 bits, so a 20000-byte buffer, copied
 			// with a row stride of (100*32+7)/8 = 400 bytes.
-			oInteropBitmap.CopyPixels(aBytes, nPixelStride, 0);
+			oInteropBitmap.CopyPixels(aBytes, nStride, 0);
 			for (int i = 0; i < aBytes.Length; i++)
 			{
 				nHashCode += aBytes[i];
@@ -349,13 +349,13 @@ namespace Clippy
 			if (oInteropBitmapA.Format.BitsPerPixel != oInteropBitmapB.Format.BitsPerPixel) return false;
 			int nBitsPerPixel = oInteropBitmapA.Format.BitsPerPixel; //e.g. 32
 			int nWidth        = oInteropBitmapA.PixelWidth;
-			int nImageSize    = nWidth * oInteropBitmapB.PixelHeight * nBitsPerPixel;
-			int nStride       = nImageSize / 8;
-			int nPixelStride  = (nWidth * nBitsPerPixel + 7) / 8;
-			byte[] aBytesA    = new byte[nStride];
-			oInteropBitmapA.CopyPixels(aBytesA, nPixelStride, 0);
-			byte[] aBytesB    = new byte[nStride];
-			oInteropBitmapB.CopyPixels(aBytesB, nPixelStride, 0);
+			int nImageBits    = nWidth * oInteropBitmapB.PixelHeight * nBitsPerPixel;
+			int nImageBytes   = nImageBits / 8;
+			int nStride       = (nWidth * nBitsPerPixel + 7) / 8;
+			byte[] aBytesA    = new byte[nImageBytes];
+			oInteropBitmapA.CopyPixels(aBytesA, nStride, 0);
+			byte[] aBytesB    = new byte[nImageBytes];
+			oInteropBitmapB.CopyPixels(aBytesB, nStride, 0);
 			for (int i = 0; i < aBytesA.Length; i++)
 			{
 				if (aBytesA[i] != aBytesB[i]) return false;
